@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -9,16 +10,23 @@ using Xunit;
 namespace Jalnora.Security.API
 {
    /* One class: its tests run one after another, since GX_DATASOURCE is process-wide. */
-   public class JobTests
+   public class JobTests : IDisposable
    {
+      private List<string> files = new List<string>() ;
       const string Tables = "CREATE TABLE AppPermission (RepId INT, AppId BIGINT, AppPrmGUID CHAR(40), AppPrmName CHAR(254)); CREATE TABLE RoleAppPrm (RepId INT, RoleId BIGINT, AppId BIGINT, AppPrmGUID CHAR(40), RoleAppPrmToken CHAR(254), AppPrmName CHAR(254), RoleAppPrmType CHAR(1)); INSERT INTO AppPermission VALUES (1, 7, 'g-read', 'Read'), (1, 7, 'g-write', 'Write'); INSERT INTO RoleAppPrm VALUES (1, 10, 7, 'g-read', 't1', 'old', 'A'), (1, 10, 7, 'g-write', 't2', '', 'A'), (1, 20, 7, 'g-read', 't3', NULL, 'D'), (1, 20, 7, 'g-write', 't4', 'Read', 'A')" ;
       const string Loaded = "10 g-read Read A,10 g-write Write A,20 g-read Read D,20 g-write Write A" ;
       const string RoleAppPrmRows = "SELECT group_concat(RoleId || ' ' || AppPrmGUID || ' ' || AppPrmName || ' ' || RoleAppPrmType, ',') FROM (SELECT * FROM RoleAppPrm ORDER BY RoleId, AppPrmGUID)" ;
       const string Objects = "SELECT group_concat(name, ',') FROM (SELECT name FROM sqlite_master WHERE name NOT LIKE 'sqlite%' ORDER BY name)" ;
 
-      static string NewDatabase( string sql )
+      public void Dispose( )
+      {
+         files.ForEach(File.Delete);
+      }
+
+      string NewDatabase( string sql )
       {
          string file = Path.GetTempFileName() ;
+         files.Add(file);
          Query(file, sql);
          Environment.SetEnvironmentVariable("GX_DATASOURCE", file);
          return file ;
