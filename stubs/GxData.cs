@@ -370,6 +370,7 @@ namespace GeneXus.Data.NTier.ADO
    /* Gives the values of the current row as stored: strings unpadded ("" for NULL), numbers 0 for NULL. */
    public class ForEachCursor : Cursor, IFieldGetter
    {
+      private SqliteCommand cmd ;
       private SqliteDataReader reader ;
 
       public ForEachCursor( CursorDef def ) : base(def)
@@ -380,7 +381,8 @@ namespace GeneXus.Data.NTier.ADO
                                     Object[] parms )
       {
          close();
-         reader = db.Command(def.Stmt, parms).ExecuteReader() ;
+         cmd = db.Command(def.Stmt, parms) ;
+         reader = cmd.ExecuteReader() ;
       }
 
       public bool readNext( )
@@ -393,6 +395,7 @@ namespace GeneXus.Data.NTier.ADO
          if ( reader != null )
          {
             reader.Dispose();
+            cmd.Dispose();
             reader = null ;
          }
       }
