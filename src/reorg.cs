@@ -80,7 +80,7 @@ namespace Jalnora.Security.API
          try
          {
             sStmt = " CREATE TABLE gam.EventSuscriptionProp (RepId INT NOT NULL , EveSusId CHAR(40) NOT NULL , EveSusPropId CHAR(60) NOT NULL , EveSusPropToken CHAR(40) NOT NULL , EveSusPropValue lvarchar(400) , PRIMARY KEY(RepId, EveSusId, EveSusPropId, EveSusPropToken))  ";
-            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
             RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
             RGZ.ExecuteStmt();
             RGZ.Drop();
@@ -90,7 +90,7 @@ namespace Jalnora.Security.API
             try
             {
                sStmt = " DROP TABLE gam.EventSuscriptionProp ";
-               RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+               RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
                RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
                RGZ.ExecuteStmt();
                RGZ.Drop();
@@ -100,7 +100,7 @@ namespace Jalnora.Security.API
                try
                {
                   sStmt = " DROP VIEW gam.EventSuscriptionProp ";
-                  RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+                  RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
                   RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
                   RGZ.ExecuteStmt();
                   RGZ.Drop();
@@ -110,7 +110,7 @@ namespace Jalnora.Security.API
                   try
                   {
                      sStmt = " DROP FUNCTION gam.EventSuscriptionProp ";
-                     RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+                     RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
                      RGZ.ErrorMask = GxErrorMask.GX_MASKOBJEXIST | GxErrorMask.GX_MASKLOOPLOCK;
                      RGZ.ExecuteStmt();
                      RGZ.Drop();
@@ -121,7 +121,7 @@ namespace Jalnora.Security.API
                }
             }
             sStmt = " CREATE TABLE gam.EventSuscriptionProp (RepId INT NOT NULL , EveSusId CHAR(40) NOT NULL , EveSusPropId CHAR(60) NOT NULL , EveSusPropToken CHAR(40) NOT NULL , EveSusPropValue lvarchar(400) , PRIMARY KEY(RepId, EveSusId, EveSusPropId, EveSusPropToken))  ";
-            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
             RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
             RGZ.ExecuteStmt();
             RGZ.Drop();
@@ -134,7 +134,7 @@ namespace Jalnora.Security.API
          try
          {
             sStmt = " CREATE TABLE gam.EventSuscription (RepId INT NOT NULL , EveSusId CHAR(40) NOT NULL , EveSusDsc CHAR(254) NOT NULL , EveSusStatus CHAR(1) NOT NULL , EveSusEntity CHAR(60) NOT NULL , EveSusAction CHAR(20) NOT NULL , EveSusClassName CHAR(60) NOT NULL , EveSusCreDate DateTime Year to Second , EveSusCreUser varchar(250,60) , EveSusUpdDate DateTime Year to Second , EveSusUpdUser varchar(250,60) , EveSusFileName CHAR(254) NOT NULL , EveSusMethodName CHAR(60) NOT NULL , PRIMARY KEY(RepId, EveSusId))  ";
-            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
             RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
             RGZ.ExecuteStmt();
             RGZ.Drop();
@@ -144,7 +144,7 @@ namespace Jalnora.Security.API
             try
             {
                sStmt = " DROP TABLE gam.EventSuscription ";
-               RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+               RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
                RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
                RGZ.ExecuteStmt();
                RGZ.Drop();
@@ -154,7 +154,7 @@ namespace Jalnora.Security.API
                try
                {
                   sStmt = " DROP VIEW gam.EventSuscription ";
-                  RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+                  RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
                   RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
                   RGZ.ExecuteStmt();
                   RGZ.Drop();
@@ -164,7 +164,7 @@ namespace Jalnora.Security.API
                   try
                   {
                      sStmt = " DROP FUNCTION gam.EventSuscription ";
-                     RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+                     RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
                      RGZ.ErrorMask = GxErrorMask.GX_MASKOBJEXIST | GxErrorMask.GX_MASKLOOPLOCK;
                      RGZ.ExecuteStmt();
                      RGZ.Drop();
@@ -175,7 +175,7 @@ namespace Jalnora.Security.API
                }
             }
             sStmt = " CREATE TABLE gam.EventSuscription (RepId INT NOT NULL , EveSusId CHAR(40) NOT NULL , EveSusDsc CHAR(254) NOT NULL , EveSusStatus CHAR(1) NOT NULL , EveSusEntity CHAR(60) NOT NULL , EveSusAction CHAR(20) NOT NULL , EveSusClassName CHAR(60) NOT NULL , EveSusCreDate DateTime Year to Second , EveSusCreUser varchar(250,60) , EveSusUpdDate DateTime Year to Second , EveSusUpdUser varchar(250,60) , EveSusFileName CHAR(254) NOT NULL , EveSusMethodName CHAR(60) NOT NULL , PRIMARY KEY(RepId, EveSusId))  ";
-            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
             RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
             RGZ.ExecuteStmt();
             RGZ.Drop();
@@ -183,7 +183,7 @@ namespace Jalnora.Security.API
          try
          {
             sStmt = " CREATE INDEX gam.UEVENTSUSCRIPTION ON gam.EventSuscription (RepId ,EveSusEntity ,EveSusAction ,EveSusClassName ,EveSusMethodName ) ";
-            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
             RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
             RGZ.ExecuteStmt();
             RGZ.Drop();
@@ -191,12 +191,12 @@ namespace Jalnora.Security.API
          catch
          {
             sStmt = " DROP INDEX gam.UEVENTSUSCRIPTION ";
-            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
             RGZ.ErrorMask = GxErrorMask.GX_MASKOBJEXIST | GxErrorMask.GX_MASKLOOPLOCK;
             RGZ.ExecuteStmt();
             RGZ.Drop();
             sStmt = " CREATE INDEX gam.UEVENTSUSCRIPTION ON gam.EventSuscription (RepId ,EveSusEntity ,EveSusAction ,EveSusClassName ,EveSusMethodName ) ";
-            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
             RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
             RGZ.ExecuteStmt();
             RGZ.Drop();
@@ -209,7 +209,7 @@ namespace Jalnora.Security.API
          try
          {
             sStmt = " DROP TABLE gam.RepositoryEvents ";
-            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+            RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
             RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
             RGZ.ExecuteStmt();
             RGZ.Drop();
@@ -219,7 +219,7 @@ namespace Jalnora.Security.API
             try
             {
                sStmt = " DROP VIEW gam.RepositoryEvents ";
-               RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+               RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
                RGZ.ErrorMask = GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK;
                RGZ.ExecuteStmt();
                RGZ.Drop();
@@ -229,7 +229,7 @@ namespace Jalnora.Security.API
                try
                {
                   sStmt = " DROP FUNCTION gam.RepositoryEvents ";
-                  RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, (GxErrorHandler) null);
+                  RGZ = new GxCommand(dsDefault.Db, sStmt, dsDefault, 0, true, false, null);
                   RGZ.ErrorMask = GxErrorMask.GX_MASKOBJEXIST | GxErrorMask.GX_MASKLOOPLOCK;
                   RGZ.ExecuteStmt();
                   RGZ.Drop();
